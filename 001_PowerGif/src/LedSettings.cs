@@ -291,7 +291,7 @@ public class LedSettings : MonoBehaviour
       {
       	musicOn_DIG[aktiverStripe - 1] = 0;
       }
-      main.rainPOW.SetParamC(Main.Part.DIGITAL, aktiverStripe, 0);
+      main.rainPOW.SetParamC(aktiverPart, aktiverStripe, 0);
     }
     // Effect number 38 is the clock and number 39 is the LED matrix. Each one shows its own extra
     // panel.
@@ -628,7 +628,7 @@ public class LedSettings : MonoBehaviour
         {
           musicOn_ANA[main.aktiveKanaele[i] - 1] = 0;
         }
-        main.rainPOW.SetParamC(Main.Part.DIGITAL, aktiverStripe, 0);
+        main.rainPOW.SetParamC(aktiverPart, aktiverStripe, 0);
         audioOnOffButtonImage.sprite = audio_ON_sprite;
         audioOnOffButtonImage.color = Main.greyColor;
         volumeBarImage.color = new Color(0.9f, 0.9f, 0.9f);

@@ -489,7 +489,11 @@ public class Main : MonoBehaviour {
     }
 
     if (bitmapFixedToggle.isOn) {
-      rainPOW.SendFixedPixelData(aktiverKanal, bitmap256_Array1);
+      byte[] bitmapArray = bitmap256_Array1;
+      if (aktiverKanal == 2) bitmapArray = bitmap256_Array2;
+      if (aktiverKanal == 3) bitmapArray = bitmap256_Array3;
+      if (aktiverKanal == 4) bitmapArray = bitmap256_Array4;
+      rainPOW.SendFixedPixelData(aktiverKanal, bitmapArray);
     }
   }
 
@@ -518,7 +522,7 @@ public class Main : MonoBehaviour {
   public void OnSendenSync() {
     // Sends the status, part and channel captured when the change was made, not the ones currently
     // shown.
-    SendDataToRainpow(changedStatus, changedPart, changedKanal);
+    SendDataToRainpow(changedStatus, changedPart, new List<int> { changedKanal });
 
     // Aktualisieren falls Kanaele geaendert wurden
     if (uiStatus == UIState.DIGITAL && changedStatus == uiStatus && changedKanal == aktiverKanal) {
@@ -535,7 +539,7 @@ public class Main : MonoBehaviour {
 
 
   public void OnSendenButton() {
-    SendDataToRainpow(uiStatus, aktiverPart, aktiverKanal);
+    SendDataToRainpow(uiStatus, aktiverPart, aktiveKanaele);
 
     if (uiStatus == UIState.DIGITAL) {
       ActivateLedSetting(Part.DIGITAL);
@@ -547,26 +551,26 @@ public class Main : MonoBehaviour {
     }
   }
 
-  void SendDataToRainpow(UIState status, Part part, int kanal) {
+  void SendDataToRainpow(UIState status, Part part, List<int> kanaele) {
     if (status == UIState.DIGITAL) {
-      rainPOW.SendLedData(part, aktiveKanaele);
+      rainPOW.SendLedData(part, kanaele);
       ActivateLedstripePreviews(part);
       led_settings.UpdateMainSendMusic();
     }
 
     if (status == UIState.ANALOG) {
-      rainPOW.SendLedData(part, aktiveKanaele);
+      rainPOW.SendLedData(part, kanaele);
       ActivateLedstripePreviews(part);
       led_settings.UpdateMainSendMusic();
     }
 
     if (status == UIState.FANPUMPS) {
-      rainPOW.SendPwmData(part, aktiveKanaele);
+      rainPOW.SendPwmData(part, kanaele);
       ActivatePwmPreviews();
     }
 
     if (status == UIState.NTCS) {
-      rainPOW.SendNtcData(part, aktiveKanaele);
+      rainPOW.SendNtcData(part, kanaele);
       ActivateNtcPreviews();
     }
 

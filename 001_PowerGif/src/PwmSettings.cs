@@ -143,11 +143,10 @@ public class PwmSettings : MonoBehaviour
             ntc_min = main.rainPOW.GetNtcParam(3, 1);
             ntc_max = main.rainPOW.GetNtcParam(3, 2);
         }
-        // Modes 7 and 8 read the same sensor set as 5 and 6.
         if (aktiverModus == 7 || aktiverModus == 8)
         {
-            ntc_min = main.rainPOW.GetNtcParam(3, 1);
-            ntc_max = main.rainPOW.GetNtcParam(3, 2);
+            ntc_min = main.rainPOW.GetNtcParam(4, 1);
+            ntc_max = main.rainPOW.GetNtcParam(4, 2);
         }
 
 

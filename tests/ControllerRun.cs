@@ -58,6 +58,8 @@ public class ControllerRun : IDisposable
     public void Connect(SceneRun run)
     {
         WaitFor(l => l == "RPW2", 30, run);
+        for (int i = 0; i < 200 && !run.Main.rainPOW.rainpowConnected; i++)
+            run.RunFor(0.05f);
         run.RunFor(1f);
     }
 

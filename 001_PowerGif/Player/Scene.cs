@@ -76,7 +76,7 @@ public static class Scene
         Options(main.led_settings.matrixLayout, "Columns", "Rows");
         Options(main.led_settings.animXDropdown, "Off", "Right", "Left");
         Options(main.led_settings.animYDropdown, "Off", "Up", "Down");
-        files.previewImage = Add<Image>(UI(main.led_settings.matrixContainer, "ImagePreview"));
+        files.previewImage = main.led_settings.previewImage; // one preview: the layout schema until an image is loaded
         main.pwm_settings = UI(main.fanpumpsGO, "PwmSettings").AddComponent<PwmSettings>();
         Fill(main.pwm_settings, main.pwm_settings.gameObject);
         Options(main.pwm_settings.typeDropdown, "Fan", "Pump");

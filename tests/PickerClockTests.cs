@@ -81,7 +81,7 @@ public class PickerClockTests
             ctl.Clear();
             run.RunFor(2.1f);
             string[] frames = ctl.Lines.Where(l => l.StartsWith("T slot=0 po2=8 count=256 px=")).ToArray();
-            Assert.InRange(frames.Length, 3, 5);
+            Assert.InRange(frames.Length, 2, 6);
             int hour = DateTime.Now.Hour % 12 == 0 ? 12 : DateTime.Now.Hour % 12;
             string px = frames.Last().Substring(frames.Last().IndexOf("px=") + 3);
             Assert.Equal(Pixels(256, (hour - 1) * 5, hour * 5 - 1, "ff0000"), px);

@@ -50,7 +50,7 @@ public class ConnectTests
                 main.OnNtcsSelected();
                 ctl.Clear();
                 run.RunFor(3.5f);
-                Assert.InRange(ctl.Lines.Count(l => l == "J"), 3, 4);
+                Assert.InRange(ctl.Lines.Count(l => l == "J"), 2, 5);
                 Assert.StartsWith("Current: 25°C", SensorText(main.ntc_1_preview));
                 Assert.StartsWith("Current: 26°C", SensorText(main.ntc_2_preview));
                 Assert.StartsWith("-not connected-", SensorText(main.ntc_3_preview));

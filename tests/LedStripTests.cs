@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -261,48 +260,31 @@ public class LedStripTests
         }
     }
 
-    // The audio plugin reads the process environment, which Environment.SetEnvironmentVariable
-    // does not change on Linux.
-    [DllImport("libc")]
-    static extern int setenv(string name, string value, int overwrite);
-    [DllImport("libc")]
-    static extern int unsetenv(string name);
-
     // Issue 7 mends 2 and 3: on analog strip N, sound off and choosing an effect without audio
     // clear that strip's music flag (C); digital strip N's C stays as it was.
     [Fact]
     public void AnalogMusicOffClearsOnlyTheAnalogStrip()
     {
-        string pcm = Path.GetTempFileName();
-        File.WriteAllBytes(pcm, new byte[8820]);
-        setenv("AUDIOVOLUME_PCM", pcm, 1);
-        try
+        using (ControllerRun ctl = new ControllerRun())
+        using (SceneRun run = new SceneRun())
         {
-            using (ControllerRun ctl = new ControllerRun())
-            using (SceneRun run = new SceneRun())
-            {
-                Main main = run.Main;
-                RainPOW r = main.rainPOW;
-                LedSettings ls = Open(run, ctl, true);
-                main.led_2_preview.OnPanelClicked();
-                run.RunFor(0.2f);
-                r.SetParamC(Main.Part.DIGITAL, 2, 77);
-                ls.OnAudioButton();
-                Assert.Equal(RainPOW.LED_MUSIC_MARKER, r.GetParamC(Main.Part.ANALOG, 2));
-                ls.OnAudioButton();
-                Assert.Equal(new[] { 0, 77 }, new[] { r.GetParamC(Main.Part.ANALOG, 2), r.GetParamC(Main.Part.DIGITAL, 2) });
+            run.Sound(new byte[8820]);
+            Main main = run.Main;
+            RainPOW r = main.rainPOW;
+            LedSettings ls = Open(run, ctl, true);
+            main.led_2_preview.OnPanelClicked();
+            run.RunFor(0.2f);
+            r.SetParamC(Main.Part.DIGITAL, 2, 77);
+            ls.OnAudioButton();
+            Assert.Equal(RainPOW.LED_MUSIC_MARKER, r.GetParamC(Main.Part.ANALOG, 2));
+            ls.OnAudioButton();
+            Assert.Equal(new[] { 0, 77 }, new[] { r.GetParamC(Main.Part.ANALOG, 2), r.GetParamC(Main.Part.DIGITAL, 2) });
 
-                ls.OnAudioButton();
-                ls.effekt.value = Effekte.getEffektDropdownIndex(Main.Part.ANALOG, 12);
-                ls.OnEffektDropdown();
-                Assert.False(ls.audioContainer.activeSelf);
-                Assert.Equal(new[] { 0, 77 }, new[] { r.GetParamC(Main.Part.ANALOG, 2), r.GetParamC(Main.Part.DIGITAL, 2) });
-            }
-        }
-        finally
-        {
-            unsetenv("AUDIOVOLUME_PCM");
-            File.Delete(pcm);
+            ls.OnAudioButton();
+            ls.effekt.value = Effekte.getEffektDropdownIndex(Main.Part.ANALOG, 12);
+            ls.OnEffektDropdown();
+            Assert.False(ls.audioContainer.activeSelf);
+            Assert.Equal(new[] { 0, 77 }, new[] { r.GetParamC(Main.Part.ANALOG, 2), r.GetParamC(Main.Part.DIGITAL, 2) });
         }
     }
 }

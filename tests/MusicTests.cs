@@ -5,68 +5,50 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 
 [Collection("HWMON_ROOT")]
 public class MusicTests
 {
-    // The plugin reads the variable with the C library's getenv, which .NET's own setter leaves unchanged.
-    [DllImport("libc")]
-    static extern int setenv(string name, string value, int overwrite);
-
-    [DllImport("libc")]
-    static extern int unsetenv(string name);
-
     [Fact]
     public void AudioButtonSendsTheFileLevelAsVolumeFrames()
     {
-        string pcm = Path.GetTempFileName();
         byte[] bytes = new byte[2 * 88200];
         for (int i = 0; i < 44100; i++)
             BitConverter.GetBytes((short)(i / 50 % 2 == 0 ? 16384 : -16384)).CopyTo(bytes, 2 * i);
-        File.WriteAllBytes(pcm, bytes);
-        setenv("AUDIOVOLUME_PCM", pcm, 1);
-        try
+        using (ControllerRun ctl = new ControllerRun())
+        using (SceneRun run = new SceneRun())
         {
-            using (ControllerRun ctl = new ControllerRun())
-            using (SceneRun run = new SceneRun())
-            {
-                LedSettings led = ChoosePulse(ctl, run);
-                led.OnAudioButton();
-                run.Main.OnSendenButton();
-                ctl.WaitFor(l => l.StartsWith("K strip=1 ") && l.Contains(" effect=10 ") && l.Contains(" c=200 "), 3, run);
+            run.Sound(bytes);
+            LedSettings led = ChoosePulse(ctl, run);
+            led.OnAudioButton();
+            run.Main.OnSendenButton();
+            ctl.WaitFor(l => l.StartsWith("K strip=1 ") && l.Contains(" effect=10 ") && l.Contains(" c=200 "), 3, run);
 
-                // The level follows the file: 50 while loud, 0 while silent; so does the volume bar.
-                Assert.Equal(new[] { 0, 50 }, Levels(ctl, run, led, out int[] bar));
-                Assert.Equal(new[] { 0, 50 }, bar);
+            // The level follows the file: 50 while loud, 0 while silent; so does the volume bar.
+            Assert.Equal(new[] { 0, 50 }, Levels(ctl, run, led, out int[] bar));
+            Assert.Equal(new[] { 0, 50 }, bar);
 
-                // Gain 3 adds 0.3 to the level.
-                AudioVolume audio = run.Scripts.GetComponent<AudioVolume>();
-                audio.gainSlider.value = 3;
-                audio.OnGainSlider();
-                Assert.Equal(new[] { 30, 80 }, Levels(ctl, run, led, out bar));
-                Assert.Equal(new[] { 30, 80 }, bar);
+            // Gain 3 adds 0.3 to the level.
+            AudioVolume audio = run.Scripts.GetComponent<AudioVolume>();
+            audio.gainSlider.value = 3;
+            audio.OnGainSlider();
+            Assert.Equal(new[] { 30, 80 }, Levels(ctl, run, led, out bar));
+            Assert.Equal(new[] { 30, 80 }, bar);
 
-                // No sound device: the button shows the warning and nothing is sent.
-                unsetenv("AUDIOVOLUME_PCM");
-                ctl.Clear();
-                run.Restart();
-                led = ChoosePulse(ctl, run);
-                Assert.True(led.audioContainer.activeInHierarchy);
-                led.OnAudioButton();
-                Assert.True(led.noAudioDeviceWarning.activeInHierarchy);
-                Assert.False(led.audioContainer.activeInHierarchy);
-                run.Main.OnSendenButton();
-                run.RunFor(1f);
-                Assert.DoesNotContain(ctl.Lines, l => l.StartsWith("V"));
-            }
-        }
-        finally
-        {
-            unsetenv("AUDIOVOLUME_PCM");
-            File.Delete(pcm);
+            // No sound device: the button shows the warning and nothing is sent.
+            run.Sound(null);
+            ctl.Clear();
+            run.Restart();
+            led = ChoosePulse(ctl, run);
+            Assert.True(led.audioContainer.activeInHierarchy);
+            led.OnAudioButton();
+            Assert.True(led.noAudioDeviceWarning.activeInHierarchy);
+            Assert.False(led.audioContainer.activeInHierarchy);
+            run.Main.OnSendenButton();
+            run.RunFor(1f);
+            Assert.DoesNotContain(ctl.Lines, l => l.StartsWith("V"));
         }
     }
 

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -70,8 +71,28 @@ public class SceneRun : IDisposable
         return parent.transform.Find(name).GetComponent<T>();
     }
 
+    // The audio plugin stand-in plays this sound file from its next start (null: no sound device).
+    // It reads the variable with the C library's getenv, which .NET's own setter leaves unchanged.
+    public void Sound(byte[] pcm)
+    {
+        string path = Path.Combine(Config, "sound.pcm");
+        if (pcm == null)
+        {
+            unsetenv("AUDIOVOLUME_PCM");
+            return;
+        }
+        File.WriteAllBytes(path, pcm);
+        setenv("AUDIOVOLUME_PCM", path, 1);
+    }
+
+    [DllImport("libc")]
+    static extern int setenv(string name, string value, int overwrite);
+    [DllImport("libc")]
+    static extern int unsetenv(string name);
+
     public void Dispose()
     {
+        Sound(null);
         Engine.Shutdown();
         Engine.Reset();
         Console.SetOut(console);

@@ -72,7 +72,7 @@ public static class Scene
         main.led_settings = UI(main.ledstripesGO, "LedSettings").AddComponent<LedSettings>();
         Fill(main.led_settings, main.led_settings.gameObject);
         Options(main.led_settings.ledRgbOrder, "RGB", "RBG", "GRB", "GBR", "BRG", "BGR");
-        Options(main.led_settings.matrixType, "8x8", "32x8", "16x16");
+        Options(main.led_settings.matrixType, "8x8", "32x8", "16x16", "Custom");
         Options(main.led_settings.matrixLayout, "Columns", "Rows");
         Options(main.led_settings.animXDropdown, "Off", "Right", "Left");
         Options(main.led_settings.animYDropdown, "Off", "Up", "Down");

@@ -105,6 +105,11 @@ namespace UnityEngine
             float next = Time.realtimeSinceStartup;
             while (!quit && !cancelled)
             {
+                // The host's keyboard: an Escape typed in the terminal is down for this frame.
+                while (!Console.IsInputRedirected && Console.KeyAvailable)
+                {
+                    if (Console.ReadKey(true).Key == ConsoleKey.Escape) Input.keysDown.Add(KeyCode.Escape);
+                }
                 Tick();
                 next += period;
                 float wait = next - Time.realtimeSinceStartup;

@@ -95,9 +95,7 @@ public class ConnectTests
         using (SceneRun run = new SceneRun())
         {
             Main main = run.Main;
-            ctl.Connect(run);
-            main.OnDigitalSelected();
-            run.RunFor(0.3f);
+            ctl.OpenStrips(run);
             Text info = SceneRun.Child<Text>(main.led_1_preview, "Info");
             Assert.Equal("30/GRB", info.text);
 

@@ -63,6 +63,19 @@ public class ControllerRun : IDisposable
         run.RunFor(1f);
     }
 
+    // Connects, then opens the digital (or analog) strips' panel, as a user's click on its tab.
+    public LedSettings OpenStrips(SceneRun run, bool analog = false)
+    {
+        Clear();
+        Connect(run);
+        if (analog)
+            run.Main.OnAnalogSelected();
+        else
+            run.Main.OnDigitalSelected();
+        run.RunFor(0.3f);
+        return run.Main.led_settings;
+    }
+
     public void Dispose()
     {
         if (!process.HasExited)

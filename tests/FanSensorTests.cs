@@ -13,13 +13,6 @@ public class FanSensorTests
         return SceneRun.Child<Text>(preview, child).text;
     }
 
-    static void Enter(SceneRun run, InputField field, string text, System.Action handler)
-    {
-        field.text = text;
-        handler();
-        run.RunFor(0.1f);
-    }
-
     static string Send(SceneRun run, ControllerRun ctl, string letter)
     {
         ctl.Clear();
@@ -86,14 +79,14 @@ public class FanSensorTests
 
             main.ntc_2_preview.OnPanelClicked();
             run.RunFor(0.2f);
-            Enter(run, ntc.offset_input, "-25", ntc.OnOffsetInput);
+            run.Type(ntc.offset_input, "-25", ntc.OnOffsetInput);
             Assert.Equal("-20", ntc.offset_input.text);
-            Enter(run, ntc.param_A_input, "120", ntc.OnParamAInput);
+            run.Type(ntc.param_A_input, "120", ntc.OnParamAInput);
             Assert.Equal("100", ntc.param_A_input.text);
             Assert.Equal("105", ntc.param_B_input.text);
-            Enter(run, ntc.param_A_input, "40", ntc.OnParamAInput);
+            run.Type(ntc.param_A_input, "40", ntc.OnParamAInput);
             Assert.Equal("105", ntc.param_B_input.text);
-            Enter(run, ntc.param_B_input, "10", ntc.OnParamBInput);
+            run.Type(ntc.param_B_input, "10", ntc.OnParamBInput);
             Assert.Equal("45", ntc.param_B_input.text);
 
             Assert.Equal("O sensor=2 a=40 b=45 offset=-20", Send(run, ctl, "O"));
@@ -119,9 +112,9 @@ public class FanSensorTests
             run.RunFor(0.2f);
             main.ntc_4_preview.OnPanelClicked();
             run.RunFor(0.2f);
-            Enter(run, ntc.offset_input, "7", ntc.OnOffsetInput);
-            Enter(run, ntc.param_A_input, "60", ntc.OnParamAInput);
-            Enter(run, ntc.param_B_input, "70", ntc.OnParamBInput);
+            run.Type(ntc.offset_input, "7", ntc.OnOffsetInput);
+            run.Type(ntc.param_A_input, "60", ntc.OnParamAInput);
+            run.Type(ntc.param_B_input, "70", ntc.OnParamBInput);
             Assert.Equal("O sensor=4 a=60 b=70 offset=7", Send(run, ctl, "O"));
 
             main.OnFanpumpsSelected();

@@ -19,26 +19,6 @@ public class LedStripTests
         return chip.gameObject.activeSelf ? $"{Mathf.RoundToInt(c.r * 255)},{Mathf.RoundToInt(c.g * 255)},{Mathf.RoundToInt(c.b * 255)}" : "off";
     }
 
-    // A user types into a field (or moves a control) and its binding calls the handler.
-    static void Type(SceneRun run, InputField field, string text, Action handler)
-    {
-        field.text = text;
-        handler();
-        run.RunFor(0.1f);
-    }
-
-    static LedSettings Open(SceneRun run, ControllerRun ctl, bool analog)
-    {
-        ctl.Clear();
-        ctl.Connect(run);
-        if (analog)
-            run.Main.OnAnalogSelected();
-        else
-            run.Main.OnDigitalSelected();
-        run.RunFor(0.2f);
-        return run.Main.led_settings;
-    }
-
     static void ShiftClick(SceneRun run, params LedPreview[] previews)
     {
         Input.keysHeld.Add(KeyCode.LeftShift);
@@ -57,18 +37,18 @@ public class LedStripTests
         {
             Main main = run.Main;
             LedPreview p1 = main.led_1_preview;
-            LedSettings ls = Open(run, ctl, false);
+            LedSettings ls = ctl.OpenStrips(run);
             Assert.Equal("Digital 1", Label(p1, "Name"));
             Assert.Equal("Digital 4", Label(main.led_4_preview, "Name"));
             Assert.Equal("30/GRB", Label(p1, "Info"));
             Assert.Equal("Sensor 1 / 2 Farben", Label(p1, "Effekt_Name"));
             Assert.Equal(new[] { "255,0,0", "0,255,0", "off" }, new[] { Chip(p1, 1), Chip(p1, 2), Chip(p1, 3) });
 
-            Type(run, ls.nameInput, "Desk", ls.OnNameInput);
+            run.Type(ls.nameInput, "Desk", ls.OnNameInput);
             Assert.Equal("Desk", Label(p1, "Name"));
             foreach (string[] entry in new[] { new[] { "abc", "0" }, new[] { "", "0" }, new[] { "5000", "768" } })
             {
-                Type(run, ls.ledAnzahlInput, entry[0], ls.OnLedAnzahlInput);
+                run.Type(ls.ledAnzahlInput, entry[0], ls.OnLedAnzahlInput);
                 Assert.Equal(entry[1], ls.ledAnzahlInput.text);
             }
             ls.ledRgbOrder.value = 5;
@@ -78,9 +58,9 @@ public class LedStripTests
             ls.effekt.value = 11;
             ls.OnEffektDropdown();
             Assert.True(ls.paramAcontainer.activeSelf && ls.color2container.activeSelf && !ls.color3container.activeSelf);
-            Type(run, ls.color1_R, "12", ls.OnColor1_R);
-            Type(run, ls.color1_G, "34", ls.OnColor1_G);
-            Type(run, ls.color1_B, "300", ls.OnColor1_B);
+            run.Type(ls.color1_R, "12", ls.OnColor1_R);
+            run.Type(ls.color1_G, "34", ls.OnColor1_G);
+            run.Type(ls.color1_B, "300", ls.OnColor1_B);
             Assert.Equal("255", ls.color1_B.text);
             ls.paramA_slider.value = 7;
             ls.OnParamASlider();
@@ -108,7 +88,7 @@ public class LedStripTests
             Assert.DoesNotContain(ctl.Lines, l => l.StartsWith("L "));
 
             run.Restart();
-            Open(run, ctl, false);
+            ctl.OpenStrips(run);
             Assert.Equal("Desk", Label(run.Main.led_1_preview, "Name"));
             Assert.Equal("768/BGR", Label(run.Main.led_3_preview, "Info"));
         }
@@ -122,22 +102,22 @@ public class LedStripTests
         {
             Main main = run.Main;
             LedPreview p1 = main.led_1_preview;
-            LedSettings ls = Open(run, ctl, true);
+            LedSettings ls = ctl.OpenStrips(run, true);
             Assert.Equal("Analog 1", Label(p1, "Name"));
             Assert.Equal("", Label(p1, "Info"));
             Assert.Equal("Sensor 1 / 2 Farben", Label(p1, "Effekt_Name"));
             Assert.Equal(new[] { "255,0,0", "0,255,0", "off" }, new[] { Chip(p1, 1), Chip(p1, 2), Chip(p1, 3) });
             Assert.False(ls.ledAnzahlInput.gameObject.activeSelf || ls.ledRgbOrder.gameObject.activeSelf);
 
-            Type(run, ls.nameInput, "Shelf", ls.OnNameInput);
+            run.Type(ls.nameInput, "Shelf", ls.OnNameInput);
             Assert.Equal("Shelf", Label(p1, "Name"));
             Assert.Equal(13, ls.effekt.options.Count);
             Assert.Equal("Color Change", ls.effekt.options[9].text);
             ls.effekt.value = 9;
             ls.OnEffektDropdown();
-            Type(run, ls.color2_R, "7", ls.OnColor2_R);
-            Type(run, ls.color2_G, "8", ls.OnColor2_G);
-            Type(run, ls.color2_B, "-4", ls.OnColor2_B);
+            run.Type(ls.color2_R, "7", ls.OnColor2_R);
+            run.Type(ls.color2_G, "8", ls.OnColor2_G);
+            run.Type(ls.color2_B, "-4", ls.OnColor2_B);
             Assert.Equal("0", ls.color2_B.text);
             ls.paramA_slider.value = 3;
             ls.OnParamASlider();
@@ -161,7 +141,7 @@ public class LedStripTests
             Assert.Contains("A strip=1" + sent, ctl.Lines);
 
             run.Restart();
-            Open(run, ctl, true);
+            ctl.OpenStrips(run, true);
             Assert.Equal("Shelf", Label(run.Main.led_1_preview, "Name"));
         }
     }
@@ -174,10 +154,10 @@ public class LedStripTests
         using (SceneRun run = new SceneRun())
         {
             Main main = run.Main;
-            LedSettings ls = Open(run, ctl, false);
+            LedSettings ls = ctl.OpenStrips(run);
             main.led_3_preview.OnPanelClicked();
             run.RunFor(0.2f);
-            Type(run, ls.color1_G, "99", ls.OnColor1_G);
+            run.Type(ls.color1_G, "99", ls.OnColor1_G);
             main.led_1_preview.OnPanelClicked();
             run.RunFor(0.2f);
             Assert.True(main.dialogSendenGO.activeSelf);
@@ -187,7 +167,7 @@ public class LedStripTests
             Assert.False(main.dialogSendenGO.activeSelf);
 
             // Cancel (here after picking another menu) sends nothing; no K line at all since the Clear.
-            Type(run, ls.color1_B, "77", ls.OnColor1_B);
+            run.Type(ls.color1_B, "77", ls.OnColor1_B);
             main.OnAnalogSelected();
             run.RunFor(0.2f);
             Assert.True(main.dialogSendenGO.activeSelf);
@@ -271,7 +251,7 @@ public class LedStripTests
             run.Sound(new byte[8820]);
             Main main = run.Main;
             RainPOW r = main.rainPOW;
-            LedSettings ls = Open(run, ctl, true);
+            LedSettings ls = ctl.OpenStrips(run, true);
             main.led_2_preview.OnPanelClicked();
             run.RunFor(0.2f);
             r.SetParamC(Main.Part.DIGITAL, 2, 77);

@@ -33,11 +33,8 @@ public class MatrixTests
             using (ControllerRun ctl = new ControllerRun())
             using (SceneRun run = new SceneRun())
             {
-                ctl.Connect(run);
                 Main main = run.Main;
-                LedSettings led = main.led_settings;
-                main.OnDigitalSelected();
-                run.RunFor(0.3f);
+                LedSettings led = ctl.OpenStrips(run);
                 led.effekt.value = Effekte.getEffektDropdownIndex(Main.Part.DIGITAL, 39);
                 led.OnEffektDropdown();
                 run.RunFor(0.1f);
@@ -54,15 +51,15 @@ public class MatrixTests
                 ctl.WaitFor(l => l == Frame(6, Px(png, 8, 8, 8, 8, 0, 0, 1)), 5, run);
 
                 // Size at most 256 LEDs, start within the image
-                Type(run, led.matrixSizeX, "99", led.OnSizeXInput);
+                run.Type(led.matrixSizeX, "99", led.OnSizeXInput);
                 Assert.Equal("32", led.matrixSizeX.text);
                 ctl.WaitFor(l => l.StartsWith("K strip=1 ") && l.Contains(" leds=256 "), 5, run);
-                Type(run, led.matrixSizeX, "0", led.OnSizeXInput);
+                run.Type(led.matrixSizeX, "0", led.OnSizeXInput);
                 Assert.Equal("1", led.matrixSizeX.text);
-                Type(run, led.matrixSizeX, "4", led.OnSizeXInput);
-                Type(run, led.matrixStartX, "9", led.OnStartXInput);
+                run.Type(led.matrixSizeX, "4", led.OnSizeXInput);
+                run.Type(led.matrixStartX, "9", led.OnStartXInput);
                 Assert.Equal("4", led.matrixStartX.text);
-                Type(run, led.matrixStartY, "-1", led.OnStartYInput);
+                run.Type(led.matrixStartY, "-1", led.OnStartYInput);
                 Assert.Equal("0", led.matrixStartY.text);
                 AssertPreview(led, png, 4, 4);
                 ctl.WaitFor(l => l.StartsWith(Frame(6, Px(png, 4, 8, 8, 8, 4, 0, 1))), 5, run);
@@ -206,13 +203,6 @@ public class MatrixTests
         Console.SetIn(new StringReader(path + "\n"));
         led.OnLoadImageClicked();
         run.RunFor(0.3f);
-    }
-
-    static void Type(SceneRun run, InputField field, string text, Action handler)
-    {
-        field.text = text;
-        handler();
-        run.RunFor(0.2f);
     }
 
     static byte[] Png(uint[,] img)

@@ -55,10 +55,7 @@ public class MusicTests
     // Connects, opens the Digital menu and chooses Pulse (an audio effect) on strip 1.
     static LedSettings ChoosePulse(ControllerRun ctl, SceneRun run)
     {
-        ctl.Connect(run);
-        run.Main.OnDigitalSelected();
-        run.RunFor(0.2f);
-        LedSettings led = run.Main.led_settings;
+        LedSettings led = ctl.OpenStrips(run);
         led.effekt.value = 26;
         led.OnEffektDropdown();
         Assert.Equal("Pulse", led.effekt.options[26].text);

@@ -19,11 +19,8 @@ public class PickerClockTests
         using (ControllerRun ctl = new ControllerRun())
         using (SceneRun run = new SceneRun())
         {
-            ctl.Connect(run);
             Main main = run.Main;
-            LedSettings led = main.led_settings;
-            main.OnDigitalSelected();
-            run.RunFor(0.3f);
+            LedSettings led = ctl.OpenStrips(run);
             led.OnColor1Clicked();
             Assert.True(main.colorpickerGO.activeInHierarchy);
 
@@ -61,10 +58,7 @@ public class PickerClockTests
         using (ControllerRun ctl = new ControllerRun())
         using (SceneRun run = new SceneRun())
         {
-            ctl.Connect(run);
-            LedSettings led = run.Main.led_settings;
-            run.Main.OnDigitalSelected();
-            run.RunFor(0.3f);
+            LedSettings led = ctl.OpenStrips(run);
             led.effekt.value = Effekte.getEffektDropdownIndex(Main.Part.DIGITAL, 38);
             led.OnEffektDropdown();
             Assert.Equal("24", led.ledAnzahlInput.text);  // 30 LEDs held at 24
@@ -94,10 +88,8 @@ public class PickerClockTests
         using (ControllerRun ctl = new ControllerRun())
         using (SceneRun run = new SceneRun())
         {
-            ctl.Connect(run);
             Main main = run.Main;
-            main.OnDigitalSelected();
-            run.RunFor(0.3f);
+            ctl.OpenStrips(run);
             main.led_2_preview.OnPanelClicked();
             run.RunFor(0.3f);
             main.led_settings.effekt.value = Effekte.getEffektDropdownIndex(Main.Part.DIGITAL, 38);

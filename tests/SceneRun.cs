@@ -57,6 +57,14 @@ public class SceneRun : IDisposable
         }
     }
 
+    // A user types into a field (or moves a control) and its binding calls the handler.
+    public void Type(UnityEngine.UI.InputField field, string text, Action handler)
+    {
+        field.text = text;
+        handler();
+        RunFor(0.2f);
+    }
+
     // Writes temperature sensor k of hwmon folder n (millidegrees Celsius).
     public void Sensor(int n, string chip, int k, string label, int millidegrees)
     {

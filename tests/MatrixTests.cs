@@ -90,7 +90,27 @@ public class MatrixTests
                 led.animSpeedSlider.value = 10;
                 led.OnAnimSpeedChanged();
                 Assert.InRange(Frames(ctl, run, a, b), 5, 8);
+
+                // A capital extension is a GIF too; a PNG in a folder named like a GIF, wider than
+                // the 512-pixel black texture, is a still image.
+                Load(run, led, Path.Combine(dir, "ANIM.GIF"), Convert.FromHexString(GifHex));
+                ctl.Clear();
+                ctl.WaitFor(l => l == b, 5, run);
+                uint[,] wide = new uint[8, 520];
+                for (int i = 0; i < wide.Length; i++) wide[i / 520, i % 520] = 0x336699;
+                Load(run, led, Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "more.gif")).FullName, "wide.png"), Png(wide));
+                ctl.WaitFor(l => l.StartsWith(Frame(8, string.Concat(Enumerable.Repeat("336699", 32)))), 5, run);
                 Assert.DoesNotContain("Exception", run.Output);
+
+                // A count that doesn't fit the 4x8 matrix, sent: opened after a restart, the strip
+                // takes the matrix's 32 LEDs.
+                run.Type(led.ledAnzahlInput, "30", led.OnLedAnzahlInput);
+                main.OnSendenButton();
+                ctl.WaitFor(l => l.StartsWith("K strip=1 ") && l.Contains(" leds=30 "), 5, run);
+                run.Restart();
+                ctl.OpenStrips(run);
+                run.Main.OnSendenButton();
+                Assert.Contains(" leds=32 ", ctl.WaitFor(l => l.StartsWith("K strip=1 "), 5, run));
             }
         }
         finally

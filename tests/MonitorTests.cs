@@ -146,6 +146,24 @@ public class MonitorTests
             WaitForText(run, preview, "Current: 80°C");
             run.RunFor(1.6f);
             Assert.DoesNotContain(ctl.Lines, l => l.StartsWith("X") || l.StartsWith("Y"));
+            // A later change waits the whole delay again: the spike's wait ended with it.
+            run.Sensor(0, "coretemp", 1, "Core 0", 65000);
+            WaitForText(run, preview, "Current: 65°C");
+            run.RunFor(0.3f);
+            Assert.DoesNotContain(ctl.Lines, l => l.StartsWith("X") || l.StartsWith("Y"));
+            ctl.WaitFor(l => l == "X strip=0 active=1 rgb=255,1,0", 5, run);
+        }
+    }
+
+    // No sensor found: the monitor reads on without failing and shows the admin-rights hint.
+    [Fact]
+    public void NoSensorShowsTheAdminHint()
+    {
+        using (SceneRun run = new SceneRun(false))
+        {
+            run.RunFor(2.5f);
+            Assert.True(run.Scripts.GetComponent<HardwareMonitor>().AdminPrivText.activeSelf);
+            Assert.DoesNotContain("Exception", run.Output);
         }
     }
 

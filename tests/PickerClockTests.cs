@@ -79,6 +79,18 @@ public class PickerClockTests
             int hour = DateTime.Now.Hour % 12 == 0 ? 12 : DateTime.Now.Hour % 12;
             string px = frames.Last().Substring(frames.Last().IndexOf("px=") + 3);
             Assert.Equal(Pixels(256, (hour - 1) * 5, hour * 5 - 1, "ff0000"), px);
+
+            // Sent at 24 LEDs, then the minute setting (60 LEDs) left unsent: opened after a
+            // restart, the strip is held at 60 LEDs.
+            run.Type(led.ledAnzahlInput, "24", led.OnLedAnzahlInput);
+            run.Main.OnSendenButton();
+            ctl.WaitFor(l => l.StartsWith("K strip=1 ") && l.Contains(" leds=24 "), 5, run);
+            led.minuteToggle.isOn = true;
+            led.OnMinuteToggle();
+            run.Restart();
+            ctl.OpenStrips(run);
+            run.Main.OnSendenButton();
+            Assert.Contains(" leds=60 ", ctl.WaitFor(l => l.StartsWith("K strip=1 "), 5, run));
         }
     }
 

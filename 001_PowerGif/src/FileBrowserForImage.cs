@@ -59,9 +59,9 @@ public class FileBrowserForImage : MonoBehaviour
             if (kanalNr == 4) { loadedFrames_4 = new List<Texture2D>(); frames = loadedFrames_4; }
             byte[] bytes = FileBrowserHelpers.ReadBytesFromFile(FileBrowser.Result[0]);
 
-            // A GIF is detected by path text, not by content. Frame 0 becomes the still texture,
-            // and all frames stay in the channel's list.
-            if (FileBrowser.Result[0].Contains(".gif"))
+            // A GIF is detected by its file extension, not by content. Frame 0 becomes the still
+            // texture, and all frames stay in the channel's list.
+            if (Path.GetExtension(FileBrowser.Result[0]).Equals(".gif", StringComparison.OrdinalIgnoreCase))
             {
                 foreach (GifFrame item in Gif.DecodeIterator(bytes))
                 {
@@ -73,8 +73,9 @@ public class FileBrowserForImage : MonoBehaviour
 
             {
                 Texture2D texture2D = new Texture2D(2, 2);
-                // LoadImage resizes the 2x2 placeholder to the decoded image's size.
-                ImageConversion.LoadImage(texture2D, bytes);
+                // LoadImage resizes the 2x2 placeholder to the decoded image's size. A file that
+                // doesn't decode leaves the channel as it was.
+                if (!ImageConversion.LoadImage(texture2D, bytes)) yield break;
                 loadedTexture[kanalNr - 1] = texture2D;
             }
 
@@ -102,8 +103,8 @@ public class FileBrowserForImage : MonoBehaviour
         if (newTextureHeight < matrixY) newTextureHeight = matrixY;
 
         Texture2D newTexture = new Texture2D(newTextureWidth, newTextureHeight, TextureFormat.RGBA32, false); //last bool = mipChain
-        // blackTexture must be at least as large as the new canvas, or GetPixels fails.
-        Color[] newtexturePixels = blackTexture.GetPixels(0, 0, newTextureWidth, newTextureHeight);
+        // The canvas is filled with blackTexture's colour, whatever the size of either.
+        Color[] newtexturePixels = Enumerable.Repeat(blackTexture.GetPixel(0, 0), newTextureWidth * newTextureHeight).ToArray();
         newTexture.SetPixels(newtexturePixels, 0);
         newTexture.Apply();
 
@@ -113,6 +114,7 @@ public class FileBrowserForImage : MonoBehaviour
         newTexture.SetPixels(0, 0, texture2D.width, texture2D.height, texturePixels);
         newTexture.Apply();
 
+        if (adjustedTexture[kanalNr - 1] != null) Destroy(adjustedTexture[kanalNr - 1]);
         adjustedTexture[kanalNr - 1] = newTexture;
     }
 
@@ -135,6 +137,8 @@ public class FileBrowserForImage : MonoBehaviour
         Rect rect = new Rect(0f, 0f, texture2D.width, texture2D.height);
         Sprite sprite = Sprite.Create(texture2D, rect, Vector2.zero);
         previewImage.sprite = sprite;
+        if (previewTexture[kanalNr - 1] != null) Destroy(previewTexture[kanalNr - 1]);
+        previewTexture[kanalNr - 1] = texture2D;
 
         // Fits the preview into a 220 box and keeps the aspect ratio. A 32x16 crop gives a factor
         // of 6.875 and a size of 220x110.

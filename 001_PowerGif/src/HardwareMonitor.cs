@@ -198,7 +198,8 @@ public class HardwareMonitor : MonoBehaviour
 
                 UpdateSensorPreviews();
 
-                sensorCurrent.text = aktiverSensor.currentReading + "°C";
+                // No sensor is shown when none was found; the admin hint below shows then.
+                if (aktiverSensor != null) sensorCurrent.text = aktiverSensor.currentReading + "°C";
 
                 int gemessendeTemps = 0;
                 for ( int i = 0; i < TempSensoren.sensoren.Count; i++)
@@ -259,6 +260,11 @@ public class HardwareMonitor : MonoBehaviour
                             {
                                 sensor.delayStartWaitTime = Time.realtimeSinceStartup;
                             }
+                        }
+                        else
+                        {
+                            // Back at the current state before the delay passed: the wait ends.
+                            sensor.delayStartWaitTime = 0;
                         }
 
                     }

@@ -71,8 +71,8 @@ public class HexagonButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
         {
             cursor.gameObject.SetActive(true);
             RectTransformUtility.ScreenPointToLocalPointInRectangle(hexRT, Input.mousePosition, null, out localPoint);
-            int x = Mathf.Clamp(0, (int)((localPoint.x - r.x) * tex.width / r.width), tex.width);
-            int y = Mathf.Clamp(0, (int)((localPoint.y - r.y) * tex.height / r.height), tex.height);
+            int x = Mathf.Clamp((int)((localPoint.x - r.x) * tex.width / r.width), 0, tex.width);
+            int y = Mathf.Clamp((int)((localPoint.y - r.y) * tex.height / r.height), 0, tex.height);
             // Atan2 is given (dx, dy), so 0 degrees points straight up and the angle grows
             // clockwise; adding 180 gives a range of 0 to 360.
             float angle = Mathf.Atan2(texCenter.x - x, texCenter.y - y) * 180 / Mathf.PI + 180;

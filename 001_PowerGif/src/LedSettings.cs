@@ -484,6 +484,10 @@ public class LedSettings : MonoBehaviour
 
   void UpdateColorValue(int num, InputField input)
   {
+    if (ignoreChanges)
+    {
+      return;
+    }
     // Writing the clamped text back would otherwise re-enter the input callback.
     ignoreChanges = true;
     int value = 0;
@@ -782,6 +786,8 @@ public class LedSettings : MonoBehaviour
         case 60:
           break;
         default:
+          // Lowered so that OnLedAnzahlInput stores the corrected count while a stripe is opened.
+          ignoreChanges = false;
           if (ledCount > 60)
           {
             ledAnzahlInput.text = "60";
@@ -806,6 +812,7 @@ public class LedSettings : MonoBehaviour
       // When the minute setting is on, the stripe is forced to exactly 60 LEDs.
       if (ledCount != 60)
       {
+        ignoreChanges = false;
         ledAnzahlInput.text = "60";
         OnLedAnzahlInput();
       }
@@ -877,6 +884,8 @@ public class LedSettings : MonoBehaviour
     // by Main.MAX_NUM_LEDS.
     if (matrixCount != ledCount)
     {
+      // Lowered so that OnLedAnzahlInput stores the count while a stripe is opened.
+      ignoreChanges = false;
       ledAnzahlInput.text = matrixCount.ToString();
       OnLedAnzahlInput();
     }

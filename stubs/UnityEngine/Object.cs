@@ -20,6 +20,12 @@ namespace UnityEngine
             set { if (this is Component c) c.gameObject.name = value; else objectName = value; }
         }
 
+        // Frees what the object holds: a destroyed texture keeps no pixels, so a later read fails, as in Unity.
+        public static void Destroy(Object obj)
+        {
+            if (obj is Texture2D t) t.pixels = null;
+        }
+
         // Copies a GameObject with its children and their components; the copy is unparented,
         // named "<name>(Clone)" and gets Awake/Start as new components do.
         public static T Instantiate<T>(T original) where T : Object

@@ -6,6 +6,7 @@ namespace Assets.GifAssets.PowerGif {
     [RequireComponent(typeof(Image))]
     public class AnimatedImage : MonoBehaviour {
         public Gif Gif;
+        private Sprite sprite;
 
         public void Start() {
             if(this.Gif != null) {
@@ -24,8 +25,13 @@ namespace Assets.GifAssets.PowerGif {
         private IEnumerator Animate(Gif gif, int index) {
             // render frame as sprite
             Texture2D frame = gif.Frames[index].Texture;
-            // A new sprite is created every frame, with a centre pivot and 100 pixels per unit.
-            GetComponent<Image>().sprite = Sprite.Create(frame, new Rect(0, 0, frame.width, frame.height), new Vector2(0.5f, 0.5f), 100);
+            // A new sprite is created every frame, with a centre pivot and 100 pixels per unit; the
+            // previous frame's sprite is destroyed.
+            if(sprite != null) {
+                Destroy(sprite);
+            }
+            sprite = Sprite.Create(frame, new Rect(0, 0, frame.width, frame.height), new Vector2(0.5f, 0.5f), 100);
+            GetComponent<Image>().sprite = sprite;
             GetComponent<Image>().preserveAspect = true;
 
             // don't cycle if there is only one frame

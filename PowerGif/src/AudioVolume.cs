@@ -62,7 +62,7 @@ public class AudioVolume : MonoBehaviour
     public void OnGainSlider()
     {
         // Scales the slider down by ten; a slider value of 3 adds 0.3 to every reading.
-        gain = ((float)gainSlider.value) / 10.0f;
+        gain = gainSlider.value / 10.0f;
     }
 
     public float audioLevel()

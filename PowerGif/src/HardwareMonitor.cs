@@ -662,7 +662,7 @@ public class HardwareMonitor : MonoBehaviour
 
     private void UpdateLedToggles()
     {
-        bool allSelected = true;
+        bool noneSelected = true;
         for (int i = 0; i < 8; i++)
         {
             // The X toggle stands for "no channel", so it is on only when none of the eight
@@ -670,13 +670,13 @@ public class HardwareMonitor : MonoBehaviour
             if (aktiverSensor.ledChannels[i] == 1)
             {
                 ledToggles[i].SetIsOnWithoutNotify(true);
-                allSelected = false;
+                noneSelected = false;
             } else
             {
                 ledToggles[i].SetIsOnWithoutNotify(false);
             }
         }
-        ledToggle_X.SetIsOnWithoutNotify(allSelected);
+        ledToggle_X.SetIsOnWithoutNotify(noneSelected);
     }
 
     public void OnPwmChannelSelection()
@@ -692,20 +692,20 @@ public class HardwareMonitor : MonoBehaviour
 
     private void UpdatePwmToggles()
     {
-        bool allSelected = true;
+        bool noneSelected = true;
         for (int i = 0; i < 4; i++)
         {
             if (aktiverSensor.pwmChannels[i] == 1)
             {
                 pwmToggles[i].SetIsOnWithoutNotify(true);
-                allSelected = false;
+                noneSelected = false;
             }
             else
             {
                 pwmToggles[i].SetIsOnWithoutNotify(false);
             }
         }
-        pwmToggle_X.SetIsOnWithoutNotify(allSelected);
+        pwmToggle_X.SetIsOnWithoutNotify(noneSelected);
     }
 
     public void OnSelectionOK()
@@ -717,43 +717,43 @@ public class HardwareMonitor : MonoBehaviour
 
     public void OnToggleLedX()
     {
-        updateLedToggles(-1, ledToggle_X.isOn);
+        SetLedChannel(-1, ledToggle_X.isOn);
     }
 
     public void OnToggleLed0()
     {
-        updateLedToggles(0, ledToggle_0.isOn);
+        SetLedChannel(0, ledToggle_0.isOn);
     }
     public void OnToggleLed1()
     {
-        updateLedToggles(1, ledToggle_1.isOn);
+        SetLedChannel(1, ledToggle_1.isOn);
     }
     public void OnToggleLed2()
     {
-        updateLedToggles(2, ledToggle_2.isOn);
+        SetLedChannel(2, ledToggle_2.isOn);
     }
     public void OnToggleLed3()
     {
-        updateLedToggles(3, ledToggle_3.isOn);
+        SetLedChannel(3, ledToggle_3.isOn);
     }
     public void OnToggleLed4()
     {
-        updateLedToggles(4, ledToggle_4.isOn);
+        SetLedChannel(4, ledToggle_4.isOn);
     }
     public void OnToggleLed5()
     {
-        updateLedToggles(5, ledToggle_5.isOn);
+        SetLedChannel(5, ledToggle_5.isOn);
     }
     public void OnToggleLed6()
     {
-        updateLedToggles(6, ledToggle_6.isOn);
+        SetLedChannel(6, ledToggle_6.isOn);
     }
     public void OnToggleLed7()
     {
-        updateLedToggles(7, ledToggle_7.isOn);
+        SetLedChannel(7, ledToggle_7.isOn);
     }
 
-    private void updateLedToggles(int toggleNr, bool isOn)
+    private void SetLedChannel(int toggleNr, bool isOn)
     {
         if(toggleNr == -1)
         {
@@ -775,27 +775,27 @@ public class HardwareMonitor : MonoBehaviour
 
     public void OnTogglePwmX()
     {
-        updatePwmToggles(-1, pwmToggle_X.isOn);
+        SetPwmChannel(-1, pwmToggle_X.isOn);
     }
 
     public void OnTogglePwm0()
     {
-        updatePwmToggles(0, pwmToggle_0.isOn);
+        SetPwmChannel(0, pwmToggle_0.isOn);
     }
     public void OnTogglePwm1()
     {
-        updatePwmToggles(1, pwmToggle_1.isOn);
+        SetPwmChannel(1, pwmToggle_1.isOn);
     }
     public void OnTogglePwm2()
     {
-        updatePwmToggles(2, pwmToggle_2.isOn);
+        SetPwmChannel(2, pwmToggle_2.isOn);
     }
     public void OnTogglePwm3()
     {
-        updatePwmToggles(3, pwmToggle_3.isOn);
+        SetPwmChannel(3, pwmToggle_3.isOn);
     }
 
-    private void updatePwmToggles(int toggleNr, bool isOn)
+    private void SetPwmChannel(int toggleNr, bool isOn)
     {
         if(toggleNr == -1)
         {

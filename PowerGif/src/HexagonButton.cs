@@ -33,10 +33,10 @@ public class HexagonButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
     void Start()
     {
 
-        GameObject glow_knot = GameObject.Find("_Scripts");
-        if (glow_knot != null)
+        GameObject scriptsObj = GameObject.Find("_Scripts");
+        if (scriptsObj != null)
         {
-            _mainScript = glow_knot.GetComponent<Main>();
+            _mainScript = scriptsObj.GetComponent<Main>();
         }
 
         Image img = GetComponent<Image>();

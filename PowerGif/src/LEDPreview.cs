@@ -40,8 +40,8 @@ public class LedPreview : MonoBehaviour
 		yield return new WaitForEndOfFrame ();
 		yield return new WaitForEndOfFrame ();
 
-		GameObject glow_knot = GameObject.Find ("_Scripts");
-		main = glow_knot.transform.GetComponent<Main> ();
+		GameObject scriptsObj = GameObject.Find ("_Scripts");
+		main = scriptsObj.transform.GetComponent<Main> ();
 
 		string[] pName = transform.name.Split ('_');
 		// The object name must contain an underscore followed by an integer, for example

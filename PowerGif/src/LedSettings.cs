@@ -376,15 +376,15 @@ public class LedSettings : MonoBehaviour
     ignoreChanges = true;
     int ledAnzahl = 0;
     // Input that cannot be parsed leaves 0. The count is then limited to the range 0 to
-    // Main.MAX_NUM_LEDS.
+    // RainPOW.MAX_NUM_LEDS.
     Int32.TryParse(ledAnzahlInput.text, out ledAnzahl);
     if (ledAnzahl < 0)
     {
       ledAnzahl = 0;
     }
-    if (ledAnzahl > Main.MAX_NUM_LEDS)
+    if (ledAnzahl > RainPOW.MAX_NUM_LEDS)
     {
-      ledAnzahl = Main.MAX_NUM_LEDS;
+      ledAnzahl = RainPOW.MAX_NUM_LEDS;
     }
     // the clock effect only supports values of 12, 24, or 60
     if (aktiverEffektTeensyNr == 38)
@@ -881,7 +881,7 @@ public class LedSettings : MonoBehaviour
     int matrixCount = currMatrixSizeX * currMatrixSizeY;
     // The stripe's LED count must equal the matrix width times the height. For example, a 32x8
     // matrix forces 256 LEDs, and the count goes through OnLedAnzahlInput so it is still limited
-    // by Main.MAX_NUM_LEDS.
+    // by RainPOW.MAX_NUM_LEDS.
     if (matrixCount != ledCount)
     {
       // Lowered so that OnLedAnzahlInput stores the count while a stripe is opened.
@@ -904,7 +904,7 @@ public class LedSettings : MonoBehaviour
       currMatrixStartX, currMatrixStartY);
     
     // setup values for the matrix animation settings
-    animSpeedSlider.SetValueWithoutNotify(((float)main.matrixSpeed[aktiverStripe - 1]));
+    animSpeedSlider.SetValueWithoutNotify(main.matrixSpeed[aktiverStripe - 1]);
     animXDropdown.SetValueWithoutNotify((int)main.matrixAnim[aktiverStripe - 1].x);
     animYDropdown.SetValueWithoutNotify((int)main.matrixAnim[aktiverStripe - 1].y);
     

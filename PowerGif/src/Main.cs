@@ -70,10 +70,10 @@ public class Main : MonoBehaviour {
   /// the same buffer for a strip. The clock clears it first, while the matrix only overwrites the
   /// LEDs it covers.
   /// </summary>
-  private byte[] bitmap256_Array1 = new byte[768];
-  private byte[] bitmap256_Array2 = new byte[768];
-  private byte[] bitmap256_Array3 = new byte[768];
-  private byte[] bitmap256_Array4 = new byte[768];
+  private byte[] bitmap256_Array1 = new byte[MAX_NUM_LEDS];
+  private byte[] bitmap256_Array2 = new byte[MAX_NUM_LEDS];
+  private byte[] bitmap256_Array3 = new byte[MAX_NUM_LEDS];
+  private byte[] bitmap256_Array4 = new byte[MAX_NUM_LEDS];
 
 
   // PWM Settings 
@@ -479,7 +479,6 @@ public class Main : MonoBehaviour {
     if (uiStatus != UIState.DIGITAL) {
       return;
     }
-    bool check = bitmapFlexibleToggle.isOn;
   }
 
 
@@ -771,7 +770,7 @@ public class Main : MonoBehaviour {
         if (ledCounter == 60) ledSection = 8;
 
         // The whole buffer is cleared first so that the previous hour or minute pixels go dark.
-        for (int l = 0; l < 768; l++) {
+        for (int l = 0; l < MAX_NUM_LEDS; l++) {
           if (i == 1) bitmap256_Array1[l] = 0;
           if (i == 2) bitmap256_Array2[l] = 0;
           if (i == 3) bitmap256_Array3[l] = 0;
@@ -1066,7 +1065,7 @@ public void ResetMatrixAnim(int stripe) {
   private void SetMatrixPixel(Color col, int idx, byte[] bitmapArray) {
     // Each buffer holds 256 LEDs of 3 bytes. An index past that is logged and skipped, so a width
     // × height above 256 drops the extra pixels.
-    if (idx >= 768) {
+    if (idx >= MAX_NUM_LEDS) {
       Debug.LogError("SetMatrixPixel " + idx / 3);
       return;
     }

@@ -38,9 +38,9 @@ public class NtcPreview:MonoBehaviour {
 		main=scriptsObj.transform.GetComponent<Main>();
 
 
-		string[] hiname=transform.name.Split('_');
+		string[] nameParts=transform.name.Split('_');
 		// Throws if the name has no underscore or the part after it is not an integer.
-		ntcNr=int.Parse(hiname[1]);
+		ntcNr=int.Parse(nameParts[1]);
 
 		ntcNrText=transform.Find("NtcNr").GetComponent<Text>();
 		ntcNrText.text=ntcNr.ToString();

@@ -741,7 +741,7 @@ public class RainPOW : MonoBehaviour
             }
         }
 
-        return new Color((float)R / 255.0f, (float)G / 255.0f, (float)B / 255.0f);
+        return new Color(R / 255.0f, G / 255.0f, B / 255.0f);
     }
 
     /// <summary>
@@ -1786,8 +1786,6 @@ public class RainPOW : MonoBehaviour
                 // connected and stops the port search.
                 if (serialData[0] == 'R')
                 {
-                    string[] sa = serialData.Split(';');
-
                     rainpowConnected = Init(serialData);
                 }
 
@@ -2387,13 +2385,13 @@ public class RainPOW : MonoBehaviour
     /// </summary>
     public void SendResetCommand()
     {
-        byte[] musicData = new byte[2];
-        musicData[0] = Convert.ToByte('#');
-        musicData[1] = Convert.ToByte('Z');
+        byte[] resetData = new byte[2];
+        resetData[0] = Convert.ToByte('#');
+        resetData[1] = Convert.ToByte('Z');
 
         if (rainpowConnected)
         {
-            serialPort.SendSerialByteArray(musicData, 0, 2);
+            serialPort.SendSerialByteArray(resetData, 0, 2);
         }
     }
 
@@ -2402,15 +2400,15 @@ public class RainPOW : MonoBehaviour
     /// </summary>
     public void SendActiveCommand(byte stripeNr, byte value)
     {
-        byte[] musicData = new byte[4];
-        musicData[0] = Convert.ToByte('#');
-        musicData[1] = Convert.ToByte('E');
-        musicData[2] = stripeNr;
-        musicData[3] = value;
+        byte[] activeData = new byte[4];
+        activeData[0] = Convert.ToByte('#');
+        activeData[1] = Convert.ToByte('E');
+        activeData[2] = stripeNr;
+        activeData[3] = value;
 
         if (rainpowConnected)
         {
-            serialPort.SendSerialByteArray(musicData, 0, 4);
+            serialPort.SendSerialByteArray(activeData, 0, 4);
         }
     }
 
@@ -2419,18 +2417,18 @@ public class RainPOW : MonoBehaviour
     /// </summary>
     public void SendMonitorOverrideLed(byte stripeNr, byte active, byte r, byte g, byte b)
     {
-        byte[] musicData = new byte[7];
-        musicData[0] = Convert.ToByte('#');
-        musicData[1] = Convert.ToByte('X');
-        musicData[2] = stripeNr;
-        musicData[3] = active;
-        musicData[4] = r;
-        musicData[5] = g;
-        musicData[6] = b;
+        byte[] overrideData = new byte[7];
+        overrideData[0] = Convert.ToByte('#');
+        overrideData[1] = Convert.ToByte('X');
+        overrideData[2] = stripeNr;
+        overrideData[3] = active;
+        overrideData[4] = r;
+        overrideData[5] = g;
+        overrideData[6] = b;
 
         if (rainpowConnected)
         {
-            serialPort.SendSerialByteArray(musicData, 0, 7);
+            serialPort.SendSerialByteArray(overrideData, 0, 7);
         }
     }
 
@@ -2439,16 +2437,16 @@ public class RainPOW : MonoBehaviour
     /// </summary>
     public void SendMonitorOverridePwm(byte pwmNr, byte active, byte speed)
     {
-        byte[] musicData = new byte[5];
-        musicData[0] = Convert.ToByte('#');
-        musicData[1] = Convert.ToByte('Y');
-        musicData[2] = pwmNr;
-        musicData[3] = active;
-        musicData[4] = speed;
+        byte[] overrideData = new byte[5];
+        overrideData[0] = Convert.ToByte('#');
+        overrideData[1] = Convert.ToByte('Y');
+        overrideData[2] = pwmNr;
+        overrideData[3] = active;
+        overrideData[4] = speed;
 
         if (rainpowConnected)
         {
-            serialPort.SendSerialByteArray(musicData, 0, 5);
+            serialPort.SendSerialByteArray(overrideData, 0, 5);
         }
     }
 

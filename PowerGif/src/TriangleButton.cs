@@ -74,13 +74,12 @@ public class TriangleButton : MonoBehaviour, IPointerDownHandler, IPointerUpHand
         // Only points passing these bounds change the colour or move the cursor. The -0.32
         // tolerance also accepts points somewhat outside two edges.
         if(lambda1 >= 0 && lambda2 >= -0.32f && lambda3 >= -0.32f) {
-            Vector3 col_red = new Vector3(selectedColor.r, selectedColor.g, selectedColor.b);
-            Vector3 col_green = new Vector3(0f, 0f, 0f);
-            Vector3 col_blue = new Vector3(1f, 1f, 1f);
+            Vector3 col_selected = new Vector3(selectedColor.r, selectedColor.g, selectedColor.b);
+            Vector3 col_black = new Vector3(0f, 0f, 0f);
+            Vector3 col_white = new Vector3(1f, 1f, 1f);
 
-            // In this mix col_green is black and col_blue is white. lambda1 weights the selected
-            // colour, lambda2 white, lambda3 black.
-            Vector3 col = lambda1 * col_red + lambda3 * col_green + lambda2 * col_blue;
+            // lambda1 weights the selected colour, lambda2 white, lambda3 black.
+            Vector3 col = lambda1 * col_selected + lambda3 * col_black + lambda2 * col_white;
             // Clamped because weights down to -0.32 can push components outside 0..1.
             Color localCol = new Color(Mathf.Clamp(col.x,0,1), Mathf.Clamp(col.y, 0, 1), Mathf.Clamp(col.z, 0, 1));
             main.UpdateSelectedColor(localCol);

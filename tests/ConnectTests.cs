@@ -1,4 +1,4 @@
-// Jobs 1 (start and connect, with the controller stand-in) and 12 (reset), and the rule of
+// Start and connect, with the controller stand-in, and reset; and the rule of
 // RainPOW.Init: the reply's field order and its C-over-100 rule.
 using System;
 using System.Linq;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-// Job 15: Info.CpuTemper returns the first CPU temperature sensor's reading, as an int.
+// Info.CpuTemper returns the first CPU temperature sensor's reading, as an int.
 // HWMON_ROOT is process-wide, so tests that set it share this collection.
 [Collection("HWMON_ROOT")]
 public class CpuTemperTests

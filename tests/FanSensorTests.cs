@@ -1,6 +1,6 @@
-// Jobs 4 (fans and pumps) and 5 (the controller's sensors), then the rules of their frames:
+// Fans and pumps, and the controller's sensors, then the rules of their frames:
 // the #F-#I and #O layouts as the controller reads them, the pump +100 rule, the offset's +128 bias
-// both ways, and fan modes 7 and 8 showing sensor 4's limits (issue 7, mend 1).
+// both ways, and fan modes 7 and 8 showing sensor 4's limits.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

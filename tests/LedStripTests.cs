@@ -1,5 +1,6 @@
-// Jobs 2 (digital strips), 3 (analog strips) and 6 (unsent changes), then the rules they rest on:
-// the strip frames' layout, the effect lists' index <-> number mapping, and issue 7's mends 2-4.
+// Digital strips, analog strips and unsent changes, then the rules they rest on: the strip
+// frames' layout, the effect lists' index <-> number mapping, the send dialog's channel and the
+// analog music flag.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -146,7 +147,7 @@ public class LedStripTests
         }
     }
 
-    // Job 6 and issue 7 mend 4: the dialog's Send sends the edited strip, not the one just picked.
+    // The dialog's Send sends the edited strip, not the one just picked.
     [Fact]
     public void UnsentChangesAskAndSendTheEditedStripOrDropThem()
     {
@@ -240,7 +241,7 @@ public class LedStripTests
         }
     }
 
-    // Issue 7 mends 2 and 3: on analog strip N, sound off and choosing an effect without audio
+    // On analog strip N, sound off and choosing an effect without audio
     // clear that strip's music flag (C); digital strip N's C stays as it was.
     [Fact]
     public void AnalogMusicOffClearsOnlyTheAnalogStrip()

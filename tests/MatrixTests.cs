@@ -1,6 +1,6 @@
-// Job 9, the LED matrix (effect 39): a PNG and a GIF loaded on digital strip 1 through the file
+// The LED matrix (effect 39): a PNG and a GIF loaded on digital strip 1 through the file
 // dialog, sent as #T frames in each layout's LED order; size/start clamps, X/Y scrolling, GIF
-// frames at the animation speed. Job 14: AnimatedImage plays a GIF on an Image and loops.
+// frames at the animation speed. AnimatedImage plays a GIF on an Image and loops.
 using System;
 using System.Collections.Generic;
 using System.IO;

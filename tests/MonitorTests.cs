@@ -1,4 +1,4 @@
-// Job 11, the PC hardware monitor, and the rules it rests on: the limits, the state a reading gives
+// The PC hardware monitor, and the rules it rests on: the limits, the state a reading gives
 // and the delay (HardwareMonitor/TempSensoren); PlayerPrefsX's defaults when a key is missing.
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// Job 10, music: an audio effect on a strip, the audio button and Send make the program send the
+// Music: an audio effect on a strip, the audio button and Send make the program send the
 // strip with C = 200, then the sound level as #V frames (and show it as the volume bar). The level
 // comes from AUDIOVOLUME_PCM, a raw file made here: 1 s of a square tone at half scale, 1 s of silence.
 using System;

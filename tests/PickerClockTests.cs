@@ -1,6 +1,6 @@
-// Jobs 7 (colour picker and presets), 8 (clock) and 13 (fixed bitmap), and the rules they rest on:
-// HSVToRGB's sectors, Barycentric, the clock's pixel ranges and blink, and the fixed bitmap sending
-// the strip's own buffer (issue 7, mend 5).
+// Colour picker and presets, clock and fixed bitmap, and the rules they rest on: HSVToRGB's
+// sectors, Barycentric, the clock's pixel ranges and blink, and the fixed bitmap sending the
+// strip's own buffer.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -108,8 +108,8 @@ public class PickerClockTests
             main.led_settings.OnEffektDropdown();
             string clock = ctl.WaitFor(l => l.StartsWith("T slot=1 po2=7"), 3, run);
 
-            // Job 13 and issue 7's mend 5: strip 2's own buffer goes out, holding the clock's pixels
-            // (strip 1's buffer, sent before the mend, is empty).
+            // Strip 2's own buffer goes out, holding the clock's pixels (strip 1's buffer is
+            // empty).
             main.bitmapFixedToggle.isOn = true;
             main.OnBitmapFixedToggle();
             string fixedLine = ctl.WaitFor(l => l.StartsWith("Q "), 3, run);

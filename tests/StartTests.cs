@@ -1,4 +1,4 @@
-// Job 1, the start without a controller: the waiting start screen, then Escape quits.
+// The start without a controller: the waiting start screen, then Escape quits.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
